@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -38,7 +39,7 @@ namespace BatteryMonitor {
 
         public MainForm() {
             Text = "BI-300 Battery Monitor";
-            AutoSize = true;
+            ClientSize = new Size(640, 330);
 
             for (int i = 0; i < FunctionEnabled.Length; i++) {
                 FunctionEnabled[i] = new CheckBox() { Text = "Function " + (i + 1), AutoSize = true };
@@ -47,7 +48,7 @@ namespace BatteryMonitor {
             ShippingBattery.Items.AddRange(new object[] { "Battery 1", "Battery 2", "Both batteries" });
             ShippingBattery.SelectedIndex = 0;
 
-            FlowLayoutPanel panel = new FlowLayoutPanel() { FlowDirection = FlowDirection.TopDown, AutoSize = true };
+            FlowLayoutPanel panel = new FlowLayoutPanel() { FlowDirection = FlowDirection.TopDown, Dock = DockStyle.Fill, AutoScroll = true, WrapContents = false };
             panel.Controls.AddRange(new Control[] {
                 DeviceLabel, InformationLabel, BatteryLabel, ChargerLabel,
                 Row(FunctionEnabled),
@@ -72,7 +73,7 @@ namespace BatteryMonitor {
         }
 
         private static FlowLayoutPanel Row(params Control[] controls) {
-            FlowLayoutPanel row = new FlowLayoutPanel() { AutoSize = true };
+            FlowLayoutPanel row = new FlowLayoutPanel() { AutoSize = true, WrapContents = false };
             row.Controls.AddRange(controls);
             return row;
         }
