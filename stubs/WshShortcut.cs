@@ -27,5 +27,15 @@ namespace IWshRuntimeLibrary {
                 "WorkingDirectory=" + WorkingDirectory
             });
         }
+
+        // The interface's vtable placeholders: Mono lays them out as methods, and nothing calls them.
+        void IWshShortcut._VtblGap1_2() {
+        }
+
+        void IWshShortcut._VtblGap2_1() {
+        }
+
+        void IWshShortcut._VtblGap3_1() {
+        }
     }
 }

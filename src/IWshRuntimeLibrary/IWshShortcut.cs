@@ -7,8 +7,10 @@ namespace IWshRuntimeLibrary
 {
     /// <summary>
     /// ComImport together with TypeIdentifier makes this a local type-equivalent copy of the WSH
-    /// shortcut interface. The GUID and the dispatch ids must match the COM definition exactly, or
-    /// the calls bind to the wrong members.
+    /// shortcut interface. The GUID, the dispatch ids and the order of the members must match the
+    /// COM definition exactly, or the calls bind to the wrong members. It is a dual interface, so
+    /// each call goes through its slot in the COM vtable: a _VtblGap method keeps the slots of a
+    /// member that this copy leaves out (_VtblGapN_M skips M slots).
     /// </summary>
     [ComImport]
     [DefaultMember("FullName")]
@@ -29,8 +31,8 @@ namespace IWshRuntimeLibrary
         }
 
         /// <summary>
-        /// Each property is called by its dispatch id. Changing an id silently points the accessor
-        /// at a different COM member.
+        /// Each property carries the dispatch id of its COM member, by which late-bound (IDispatch)
+        /// calls reach it. Changing an id silently points those calls at a different COM member.
         /// </summary>
         [DispId(0x3e8)]
         string Arguments
@@ -60,6 +62,9 @@ namespace IWshRuntimeLibrary
             set;
         }
 
+        // Hotkey (0x3ea): get and set.
+        void _VtblGap1_2();
+
         [DispId(0x3eb)]
         string IconLocation
         {
@@ -73,6 +78,9 @@ namespace IWshRuntimeLibrary
             [DispId(0x3eb)]
             set;
         }
+
+        // RelativePath (0x3ec): set only.
+        void _VtblGap2_1();
 
         [DispId(0x3ed)]
         string TargetPath
@@ -120,6 +128,9 @@ namespace IWshRuntimeLibrary
         }
 
         // Methods
+        // Load (0x7d0).
+        void _VtblGap3_1();
+
         [DispId(0x7d1)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         void Save();

@@ -37,6 +37,7 @@ namespace WindowProcedure {
             Marshal.StructureToPtr(data, buffer, false);
 
             RegisterDeviceNotification(handle, buffer, DEVICE_NOTIFY_WINDOW_HANDLE);
+            Marshal.FreeHGlobal(buffer);
         }
 
         private bool TryParse(string path, out ushort vid, out ushort pid) {
