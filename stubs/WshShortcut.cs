@@ -28,7 +28,7 @@ namespace IWshRuntimeLibrary {
             });
         }
 
-        // The interface's vtable placeholders: Mono lays them out as methods, and nothing calls them.
+        // The compiler asks for the interface's vtable placeholders here; nothing calls them.
         void IWshShortcut._VtblGap1_2() {
         }
 
