@@ -162,11 +162,11 @@ namespace ZalroRio
         public static Information GetInformation()
         {
             // Passed by ref so the native side fills in this zeroed struct in place.
-            INFO original = new INFO();
+            INFO info = new INFO();
             
-            if (BatteryManagementGetInformation(ref original))
+            if (BatteryManagementGetInformation(ref info))
             {
-                return new Information(original.Model, original.Version, original.Amount);
+                return new Information(info.Model, info.Version, info.Amount);
             }
 
             // On failure the caller gets "N/A" strings and an amount of 0, not an exception. The
@@ -179,20 +179,20 @@ namespace ZalroRio
         /// </summary>
         public static Battery GetBattery()
         {
-            BAT original = new BAT();
+            BAT bat = new BAT();
 
-            if (BatteryManagementGetBattery(ref original))
+            if (BatteryManagementGetBattery(ref bat))
             {
                 return new Battery(
-                    original.Percent1,
-                    original.Percent2,
-                    original.Temperature1,
-                    original.Temperature2,
-                    original.Charging1,
-                    original.Charging2,
-                    original.Present1,
-                    original.Present2,
-                    original.PresentAC);
+                    bat.Percent1,
+                    bat.Percent2,
+                    bat.Temperature1,
+                    bat.Temperature2,
+                    bat.Charging1,
+                    bat.Charging2,
+                    bat.Present1,
+                    bat.Present2,
+                    bat.PresentAC);
             }
 
             // A failed read gives all zeros and false, which looks the same as a real reading with
@@ -206,16 +206,16 @@ namespace ZalroRio
         /// </summary>
         public static Charger GetCharger()
         {
-            CHG original = new CHG();
+            CHG chg = new CHG();
 
-            if (BatteryManagementGetCharger(ref original))
+            if (BatteryManagementGetCharger(ref chg))
             {
                 return new Charger(
-                    original.AmbientTemperature1,
-                    original.AmbientTemperature2,
-                    original.OutputPower,
-                    original.OutputCurrent,
-                    original.OutputVoltage);
+                    chg.AmbientTemperature1,
+                    chg.AmbientTemperature2,
+                    chg.OutputPower,
+                    chg.OutputCurrent,
+                    chg.OutputVoltage);
             }
 
             // On failure every charger value is 0, the same as a real idle reading.
@@ -227,19 +227,19 @@ namespace ZalroRio
         /// </summary>
         public static Function GetFunction()
         {
-            FUNC original = new FUNC();
+            FUNC func = new FUNC();
 
-            if (BatteryManagementGetFunction(ref original))
+            if (BatteryManagementGetFunction(ref func))
             {
                 return new Function(
-                    original.Enabled1,
-                    original.Enabled2,
-                    original.Enabled3,
-                    original.Enabled4,
-                    original.Sec1,
-                    original.Sec2,
-                    original.Watt2,
-                    original.Sec4);
+                    func.Enabled1,
+                    func.Enabled2,
+                    func.Enabled3,
+                    func.Enabled4,
+                    func.Sec1,
+                    func.Sec2,
+                    func.Watt2,
+                    func.Sec4);
             }
 
             // On failure all flags are off and all timers are 0. Passing this straight back into
@@ -255,7 +255,7 @@ namespace ZalroRio
         {
             // All eight fields are copied in one go. To change only one setting, read the current
             // values with GetFunction first, or the others get overwritten.
-            FUNC original = new FUNC()
+            FUNC func = new FUNC()
             {
                 Enabled1 = function.Enabled1,
                 Enabled2 = function.Enabled2,
@@ -268,7 +268,7 @@ namespace ZalroRio
             };
 
             // The struct is passed by value here, unlike the ref used for the reads.
-            return BatteryManagementSetFunction(original);
+            return BatteryManagementSetFunction(func);
         }
 
         /// <summary>
